@@ -173,7 +173,7 @@ namespace KNmPcoasBD.Tests
         {
             object dataOut;
             COMException fault = Assert.Throws<COMException>(() => Connect().Generic(DBNull.Value, out dataOut));
-            Assert.Contains("has not logged in", fault.Message);
+            Assert.Equal("The session has not logged in: call ProgramLogin first", fault.Message);
             COMException early = Assert.Throws<COMException>(() => new KNmPcoas().BuscarFechaServidor());
             Assert.StartsWith("System.NullReferenceException", early.Message);
         }
