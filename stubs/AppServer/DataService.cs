@@ -42,19 +42,30 @@ namespace AppServer
             return value == null ? "null" : value is byte[] ? "byte[" + ((byte[])value).Length + "]" : value.ToString();
         }
 
-        void Record(string operation, params object[] values)
+        static void Log(string operation, params object[] values)
         {
             string line = (operation + " " + string.Join(" ", values.Select(Show))).TrimEnd();
             Console.WriteLine(line);
             lock (Calls) Calls.Add(line);
-            if (operation != "ProgramLogin" && user == null)
+        }
+
+        /// <summary>Logs the call of an operation that needs a logged-in session.</summary>
+        void Record(string operation, params object[] values)
+        {
+            Log(operation, values);
+            if (user == null)
                 throw new FaultException("The session has not logged in: call ProgramLogin first");
+        }
+
+        static string FirstItem(object[] items)
+        {
+            return items != null && items.Length > 0 ? items[0] as string : null;
         }
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Record("ProgramLogin", (object)pDataIN);
-            string name = pDataIN != null && pDataIN.Length > 0 ? pDataIN[0] as string : null;
+            Log("ProgramLogin", (object)pDataIN);
+            string name = FirstItem(pDataIN);
             if (string.IsNullOrEmpty(name))
             {
                 pDataOUT = new object[0];
@@ -105,7 +116,7 @@ namespace AppServer
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             Record("EjecutarSQL", (object)pDataIN);
-            if (string.IsNullOrEmpty(pDataIN.Length > 0 ? pDataIN[0] as string : null))
+            if (string.IsNullOrEmpty(FirstItem(pDataIN)))
             {
                 pDataOUT = new object[0];
                 pStError = "No SQL statement given";
