@@ -75,9 +75,9 @@ namespace KNmPcoasBD
         #region "IAPPSERVER"
 
         /// <summary>
-        /// Retries once after reconnecting on a communication failure or timeout. The retry runs
-        /// inside the catch block, so a second failure escapes as the raw WCF exception rather than
-        /// a COMException.
+        /// Retries once after reconnecting on a communication failure. The retry runs inside the
+        /// catch block, so a second failure escapes as the raw WCF exception rather than a
+        /// COMException. A timeout reconnects too, but is reported without a retry.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out System.Int32 ErrorCount, ref object OwnerData)
         {
@@ -122,19 +122,11 @@ namespace KNmPcoasBD
             }
             catch (TimeoutException te)
             {
-
+                // The server may already have applied the delta, so it is not sent again on the
+                // new session.
                 this.InicializaServer();
-                
-                oReturn = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
-                if (oReturn == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return oReturn;
-                }
+                throw new COMException(te.GetType().FullName + this.Message);
             }
             catch (Exception e)
             {
@@ -596,8 +588,8 @@ namespace KNmPcoasBD
             }
         }
         /// <summary>
-        /// Retries once after reconnect on both communication failure and timeout. The statement is
-        /// therefore executed again after the new login.
+        /// Retries once after reconnect on communication failure, so the statement is executed
+        /// again after the new login. A timeout reconnects too, but is reported without a retry.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -615,8 +607,8 @@ namespace KNmPcoasBD
             }
             catch (CommunicationException)
             {
-                // The catch clauses declare no variable because only the exception type matters
-                // for the retry decision.
+                // This catch declares no variable because only the exception type matters for the
+                // retry decision.
                 this.InicializaServer();
 
                 // pDataIN is cast again because the variables declared in the try block are out of
@@ -627,15 +619,13 @@ namespace KNmPcoasBD
                 pDataOUT = objData_out;
                 return iResult;
             }
-            catch (TimeoutException)
+            catch (TimeoutException te)
             {
+                // The statement may already have run on the server, so it is not executed again on
+                // the new session.
                 this.InicializaServer();
 
-                object[] objDataIn = (object[])pDataIN;
-                object[] objData_out;
-                int iResult = com.EjecutarSQL(objDataIn, out objData_out, out pStError);
-                pDataOUT = objData_out;
-                return iResult;
+                throw new COMException(te.GetType().FullName + "  " + this.Message);
             }
             catch (Exception e)
             {
@@ -662,8 +652,12 @@ namespace KNmPcoasBD
             this.g_valueA = valueA;
             this.g_valueB = valueB; 
 
-            // Every call creates a new channel. The previous channel reference is replaced without
-            // being closed here.
+            // Every call creates a new channel. The previous one is aborted so that its resources
+            // are released.
+            if (this.com != null)
+            {
+                ((IClientChannel)this.com).Abort();
+            }
             KactusDiscovery.ServiceWrapper<IDataService> SW = new ServiceWrapper<IDataService>(valueA, valueB);
             this.com = SW.Channel;
 
@@ -671,7 +665,7 @@ namespace KNmPcoasBD
         #endregion
 
         /// <summary>
-        /// Only the current channel is released. Channels replaced by reconnects are not tracked.
+        /// Only the current channel is released here. Set_Appserver aborts each channel it replaces.
         /// </summary>
         public void Dispose()
         {

@@ -31,10 +31,11 @@ namespace KNmPcoasBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         /// <summary>
-        /// This operation has no object-typed parameters, so it declares no known type, and only
-        /// its return value is typed as object.
+        /// This operation has no parameters, but its return value is typed as object and carries
+        /// the provider names as an array, so it declares the known type too.
         /// </summary>
         [global::System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmPcoasWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmPcoasWCF/AS_GetProviderNamesResponse")]
+        [global::System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [global::System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmPcoasWCF/AS_GetParams", ReplyAction="http://kactus/IKNmPcoasWCF/AS_GetParamsResponse")]

@@ -191,9 +191,15 @@ namespace KNmPcoasBD.Tests
             Assert.Equal(1, recsOut);
             Assert.Equal("ProgramLogin {ana,secret}", DataService.Calls[DataService.Calls.Count - 2]);
 
-            client = LoggedIn();
+            // Under Mono the first call on a lost channel times out: a timed-out update or
+            // statement is not sent again after the replayed login.
+            int errorCount;
+            KNmPcoas updater = LoggedIn(), executor = LoggedIn();
             server.Restart();
-            Assert.Equal(0, client.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
+            int calls = DataService.Calls.Count;
+            Assert.EndsWith(inactivity, Assert.Throws<COMException>(() => updater.AS_ApplyUpdates("T", null, 0, out errorCount, ref ownerData)).Message);
+            Assert.EndsWith(inactivity, Assert.Throws<COMException>(() => executor.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error)).Message);
+            Assert.Equal(new[] { "ProgramLogin {ana,secret}", "ProgramLogin {ana,secret}" }, DataService.Calls.Skip(calls));
 
             client = LoggedIn();
             server.Restart();
