@@ -382,10 +382,10 @@ namespace KNmPcoasBD
                 g_data_in = p_data_in;
                 // The input must be an object[]. Any other type fails here, is caught by the
                 // general clause and is rethrown as a COMException.
-                object[] TemPdata     = (object[])p_data_in;
-                object[] objdata_out; 
-                int iError = com.ProgramLogin(TemPdata, out objdata_out, out p_txtError);
-                p_data_out = objdata_out;
+                object[] objDataIn = (object[])p_data_in;
+                object[] objData_out;
+                int iError = com.ProgramLogin(objDataIn, out objData_out, out p_txtError);
+                p_data_out = objData_out;
 
                 return iError;
             }
