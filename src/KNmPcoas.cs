@@ -542,8 +542,7 @@ namespace KNmPcoasBD
             try
             {
                 object[] objDataIn = (object[])pDataIN;
-                int iResult = com.GenerarRMT(objDataIn);
-                return iResult;
+                return com.GenerarRMT(objDataIn);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -658,8 +657,7 @@ namespace KNmPcoasBD
             {
                 ((IClientChannel)this.com).Abort();
             }
-            KactusDiscovery.ServiceWrapper<IDataService> SW = new ServiceWrapper<IDataService>(valueA, valueB);
-            this.com = SW.Channel;
+            this.com = new ServiceWrapper<IDataService>(valueA, valueB).Channel;
 
         }
         #endregion
